@@ -71,8 +71,8 @@ namespace Mp3Mp4U.Views
                 var myData = new SearchResultModel();
                 myData.Items = new List<Item>();
 
-                string referer = "https://www.genyt.net/";
-                string url = "https://www.genyt.net/search.php?q=" + searchParam;
+                string referer = Data.SearchSiteUrl;
+                string url = Data.SearchSiteUrl + "search.php?q=" + searchParam;
                 var accept = "text/html,application/xhtml+xml,application/xml;q=0.9,image/webp,image/apng,*/*;q=0.8,application/signed-exchange;v=b3";
                 var userAgent = Utility.GetDefaultUserAgent();
                 result = await HTTPFunc.HttpGetSimple(url, accept, referer, 20, userAgent);
@@ -91,7 +91,7 @@ namespace Mp3Mp4U.Views
                         int index = 0;
                         foreach (HtmlNode itemID in nodeIDItems)
                         {
-                            var id = itemID.Attributes["href"].Value.Replace("https://video.genyt.net/", string.Empty);
+                            var id = itemID.Attributes["href"].Value.Replace(Data.VideoSiteUrl, string.Empty);
                             var title = nodeTitleItems[index].FirstChild.InnerText;
                             var duration = nodeDurationItems[index].InnerText;
                             myData.Items.Add(new Item()
