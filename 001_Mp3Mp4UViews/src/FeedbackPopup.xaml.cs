@@ -37,6 +37,7 @@ namespace Mp3Mp4U.Views
                 return;
             }
             Utility.KirimSaran(edtFeedback.Text);
+            Utility.IsFeedbackPopupVisible = false;
             await PopupNavigation.PopAsync(true);
         }
 
@@ -50,6 +51,7 @@ namespace Mp3Mp4U.Views
 
         private async void OnCloseFeedback(object sender, EventArgs eventArgs)
         {
+            Utility.IsFeedbackPopupVisible = false;
             await PopupNavigation.PopAsync(true);
         }
     }

@@ -23,6 +23,11 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
+        /// <summary>
+        /// Holds the alert subscription; MessagingCenter keeps its subscribers only weakly.
+        /// </summary>
+        static readonly object alertSubscriber = new object();
+
         public static Context Context { get; private set; }
 
         public static void Init(Context activity, Bundle bundle)
@@ -31,7 +36,7 @@ namespace Xamarin.Forms
             Device.PlatformServices = new Platform.Android.PlatformServices();
             DependencyService.Register<Platform.Android.SystemResources>();
             DependencyService.Register<Platform.Android.PropertiesStore>();
-            MessagingCenter.Subscribe<Page, AlertArguments>(activity, Page.AlertSignalName, (page, alert) => Platform.Android.DeviceHost.Alerts.Add(alert));
+            MessagingCenter.Subscribe<Page, AlertArguments>(alertSubscriber, Page.AlertSignalName, (page, alert) => Platform.Android.DeviceHost.Alerts.Add(alert));
         }
     }
 }
@@ -117,7 +122,12 @@ namespace Xamarin.Forms.Platform.Android
             {
                 shownPage?.SendDisappearing();
                 shownPage = current;
-                current?.SendAppearing();
+                if (current != null)
+                {
+                    // A shown page is rendered, so its pending alerts are delivered.
+                    current.IsPlatformEnabled = true;
+                    current.SendAppearing();
+                }
             }
         }
 

@@ -44,7 +44,7 @@ namespace Mp3Mp4U.Launcher
                 {
                     continue;
                 }
-                var now = (DeviceHost.CurrentPage, PopupNavigation.PopupStack.LastOrDefault(), DeviceHost.Alerts.FirstOrDefault());
+                (object, object, object) now = (DeviceHost.CurrentPage, PopupNavigation.PopupStack.LastOrDefault(), DeviceHost.Alerts.FirstOrDefault());
                 if (printWanted || !now.Equals(shown))
                 {
                     shown = now;

@@ -66,6 +66,7 @@ namespace Rg.Plugins.Popup.Services
         public static Task PushAsync(PopupPage page, bool animate = true)
         {
             stack.Add(page);
+            page.IsPlatformEnabled = true;
             page.SendAppearing();
             return Task.CompletedTask;
         }
