@@ -53,6 +53,7 @@ namespace Xamarin.Forms.Platform.Android
         protected void LoadApplication(Application application)
         {
             Application.Current = application;
+            application.MainPage.IsPlatformEnabled = true;
             application.SendStart();
             DeviceHost.SendAppearing();
         }

@@ -125,8 +125,8 @@ namespace Mp3Mp4U.Tests
         }
 
         /// <summary>
-        /// Waits until the output since the last command holds the text, then for the screen
-        /// that follows it; returns the last screen.
+        /// Waits until the output since the last command holds the text, and for the end of the
+        /// screen it stands in; returns the last screen.
         /// </summary>
         public string WaitFor(string text, int seconds = 20)
         {
@@ -135,7 +135,8 @@ namespace Mp3Mp4U.Tests
             {
                 var all = Output;
                 var at = all.IndexOf(text, Math.Min(mark, all.Length));
-                if (at >= 0 && all.IndexOf(EndOfScreen, at) >= 0 || process.HasExited)
+                var inScreen = at >= 0 && all.LastIndexOf("\n==", at) > all.LastIndexOf(EndOfScreen, at);
+                if (at >= 0 && (!inScreen || all.IndexOf(EndOfScreen, at) >= 0) || process.HasExited)
                 {
                     return Screen;
                 }
