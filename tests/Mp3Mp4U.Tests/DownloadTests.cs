@@ -168,6 +168,8 @@ namespace Mp3Mp4U.Tests
                 Thread.Sleep(1000);
                 Assert.Contains("'First Song' is already in the download queue.", app.Tap("button MP3"));
                 app.Tap("button OK");
+                // The MP4 starts well after the MP3, so it is still waiting when the MP3 ends.
+                Thread.Sleep(1500);
                 app.Tap("button MP4");
                 Thread.Sleep(1000);
                 Assert.Contains("Please wait, another download is starting.", Mp3(app, 1, 1));
