@@ -85,7 +85,8 @@ namespace Mp3Mp4U.Tests
             {
                 var all = Output;
                 var end = all.LastIndexOf(EndOfScreen);
-                return all.Substring(all.LastIndexOf("\n==", end) + 1, end - all.LastIndexOf("\n==", end) - 1);
+                var start = all.LastIndexOf("\n==", end) + 1;
+                return all.Substring(start, end - start);
             }
         }
 
