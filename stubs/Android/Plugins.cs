@@ -1,6 +1,6 @@
 // Stand-ins for the Android plug-ins: Plugin.DownloadManager (a real HTTP download to the path
 // the app names, its status raised on a background task) and Plugin.Toasts (the notification is
-// printed and never clicked).
+// printed; a clickable one stays open until the device's screen taps it).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -164,10 +164,25 @@ namespace Plugin.Toasts
 
     public class ToastNotification : IToastNotificator
     {
+        /// <summary>
+        /// The clickable notifications not yet answered, for the device's screen to list and tap.
+        /// </summary>
+        public static readonly List<(NotificationOptions Options, TaskCompletionSource<NotificationResult> Answer)> Open =
+            new List<(NotificationOptions, TaskCompletionSource<NotificationResult>)>();
+
         public Task<NotificationResult> Notify(NotificationOptions options)
         {
             Console.WriteLine("notification: " + options.Title + ": " + options.Description);
-            return Task.FromResult(new NotificationResult { Action = NotificationAction.Dismissed });
+            if (!options.IsClickable)
+            {
+                return Task.FromResult(new NotificationResult { Action = NotificationAction.Dismissed });
+            }
+            var answer = new TaskCompletionSource<NotificationResult>();
+            lock (Open)
+            {
+                Open.Add((options, answer));
+            }
+            return answer.Task;
         }
     }
 }

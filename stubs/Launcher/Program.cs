@@ -1,6 +1,7 @@
 // Stand-in for the device's screen and touch. It starts the activity marked MainLauncher in the
 // app's assembly as Android would, shows the screen as text and takes commands from standard
-// input: tap N, type N TEXT, pick N INDEX, back, show, quit (end of input quits too). The screen is
+// input: tap N, type N TEXT, pick N INDEX, back, show, quit (end of input quits too); open
+// notifications are listed last and a tap clicks one. The screen is
 // printed after each command once the main queue is idle, and again when the page, a popup or an
 // alert changes.
 using System;
@@ -9,7 +10,9 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
+using Plugin.Toasts;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -137,6 +140,13 @@ namespace Mp3Mp4U.Launcher
                 }
                 Walk(page, screen, string.Empty);
             }
+            lock (ToastNotification.Open)
+            {
+                foreach (var open in ToastNotification.Open)
+                {
+                    Add(screen, "notification " + open.Options.Title + ": " + open.Options.Description, _ => Click(open));
+                }
+            }
             screen.AppendLine("-- end of screen --");
             return screen.ToString();
         }
@@ -145,6 +155,15 @@ namespace Mp3Mp4U.Launcher
         {
             DeviceHost.Alerts.Remove(alert);
             alert.SetResult(accepted);
+        }
+
+        static void Click((NotificationOptions Options, TaskCompletionSource<NotificationResult> Answer) open)
+        {
+            lock (ToastNotification.Open)
+            {
+                ToastNotification.Open.Remove(open);
+            }
+            open.Answer.SetResult(new NotificationResult { Action = NotificationAction.Clicked });
         }
 
         static void Add(StringBuilder screen, string text, Action<string> action)

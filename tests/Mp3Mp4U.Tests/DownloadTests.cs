@@ -76,6 +76,8 @@ namespace Mp3Mp4U.Tests
                 app.WaitFor("notification: Download Complete: " + Title + " saved to " + Saved(storage, Title + "_128kbps.mp3"));
                 Assert.Contains("has already been downloaded.", app.Tap("button MP3"));
                 app.Tap("button OK");
+                Assert.DoesNotContain("] notification", app.Tap("notification Download Complete"));
+                app.WaitFor("intent: android.intent.action.VIEW_DOWNLOADS");
                 Mp3(app, 4);
                 app.WaitFor("_320kbps.mp3");
                 Assert.True(new FileInfo(Saved(storage, Title + "_320kbps.mp3")).Length > new FileInfo(Saved(storage, Title + "_128kbps.mp3")).Length);
@@ -105,7 +107,7 @@ namespace Mp3Mp4U.Tests
                 app.Tap("button MP4");
                 app.WaitFor(".mp4");
                 var page = app.Tap("menu dl.png");
-                Assert.Equal(2, Regex.Matches(page, "Complete").Count);
+                Assert.Equal(2, Regex.Matches(page, "(?m)^  Complete").Count);
                 app.Tap("row 1");
                 Assert.Contains("external_files/Download/Mp3Mp4U/" + Title + "_128kbps.mp3 type=audio/mpeg3", app.Output);
                 app.Tap("row 2");
@@ -178,7 +180,7 @@ namespace Mp3Mp4U.Tests
                 var page = app.Tap("menu dl.png");
                 Assert.Contains("The server is preparing the file...", page);
                 var cleared = app.Tap("button Clear");
-                Assert.DoesNotContain("First Song_128kbps.mp3", cleared);
+                Assert.DoesNotContain("  First Song_128kbps.mp3", cleared);
                 Assert.Contains("First Song.mp4", cleared);
                 app.Send("back");
                 app.WaitFor("notification: Download Complete: First Song");
