@@ -90,20 +90,21 @@ namespace Mp3Mp4U.Views
                 return true;
             }
 
-            // Handlers are detached only when leaving through back. OnDisappearing leaves them
-            // attached, so they stay subscribed while another page covers this one.
             DisableEvents();
             return base.OnBackButtonPressed();
         }
 
         protected override void OnDisappearing()
         {
+            // The navigation bar's back arrow does not reach OnBackButtonPressed, so the handlers
+            // are detached whenever the page goes; OnAppearing attaches them again.
+            DisableEvents();
             base.OnDisappearing();
         }
         protected override void OnAppearing()
         {
             SetEvents();
-            base.OnDisappearing();
+            base.OnAppearing();
         }
         private void SetEvents()
         {
@@ -158,9 +159,8 @@ namespace Mp3Mp4U.Views
 
         private void Current_OnRewarded(object sender, MTEventArgs e)
         {
-            // The check runs before the increment, so a count equal to MaxRewardedCount still gets
-            // one more. With a max of 3 the count stops at 4.
-            if (Data.RewardedShowCount <= Data.MaxRewardedCount)
+            // The count stops at MaxRewardedCount.
+            if (Data.RewardedShowCount < Data.MaxRewardedCount)
             {
 
                 Data.RewardedShowCount += 1;

@@ -81,6 +81,14 @@ namespace Mp3Mp4U.Views
             return base.OnBackButtonPressed();
         }
 
+        protected override void OnDisappearing()
+        {
+            // The navigation bar's back arrow does not reach OnBackButtonPressed, so the handlers
+            // are detached whenever the page goes; OnAppearing attaches them again.
+            DisableEvents();
+            base.OnDisappearing();
+        }
+
         protected override void OnAppearing()
         {
             Utility.InitializeSettings();
@@ -93,7 +101,7 @@ namespace Mp3Mp4U.Views
             try
             {
                 var item = e.SelectedItem as Downloading;
-                var destination = item.Destination;
+                var destination = item?.Destination;
                 if (item == null)
                     return;
                 else if (item.IsSuccess)
@@ -182,9 +190,9 @@ namespace Mp3Mp4U.Views
 
         private void Current_OnRewarded(object sender, MarcTron.Plugin.MTEventArgs e)
         {
-            // The count keeps growing while it is at or below the maximum, so it can end one above
-            // it. With a maximum of 3, the count goes 0, 1, 2, 3, 4 and then stops.
-            if (Data.RewardedShowCount <= Data.MaxRewardedCount)
+            // The count keeps growing while it is below the maximum. With a maximum of 3, the
+            // count goes 0, 1, 2, 3 and then stops.
+            if (Data.RewardedShowCount < Data.MaxRewardedCount)
                 Data.RewardedShowCount++;
         }
 

@@ -142,9 +142,9 @@ namespace Mp3Mp4U.Views
             catch (Exception ex)
             {
                 string msg = result.ResponseBody == null ? result.Message : ex.Message;
-                // For a null-reference error the text is blanked, and the alert shows only the
-                // restart message.
-                msg = ex.Message.ToLower().Contains("object reference not set") ? string.Empty : ex.Message;
+                // For a null-reference error on a page that did arrive the text is blanked, and
+                // the alert shows only the restart message.
+                msg = ex.Message.ToLower().Contains("object reference not set") && result.ResponseBody != null ? string.Empty : msg;
                     
                 Device.BeginInvokeOnMainThread(async () =>
                 {
@@ -207,14 +207,15 @@ namespace Mp3Mp4U.Views
                     case "chkEn":
                         Application.Current.Properties["en"] = chkEn.IsChecked.ToString();
                         chkId.IsChecked = !chkEn.IsChecked;
-                        // An empty name gives the invariant culture, so the neutral resources are
-                        // used.
-                        DependencyService.Get<ILocalize>().SetLocale(new CultureInfo(String.Empty));
+                        // The locale follows the box's new state, as the nested call for the other
+                        // box does. An empty name gives the invariant culture, so the neutral
+                        // resources are used.
+                        DependencyService.Get<ILocalize>().SetLocale(new CultureInfo(chkEn.IsChecked ? String.Empty : "id-ID"));
                         break;
                     case "chkId":
                         Application.Current.Properties["id"] = chkId.IsChecked.ToString();
                         chkEn.IsChecked = !chkId.IsChecked;
-                        DependencyService.Get<ILocalize>().SetLocale(new CultureInfo("id-ID"));
+                        DependencyService.Get<ILocalize>().SetLocale(new CultureInfo(chkId.IsChecked ? "id-ID" : String.Empty));
                         break;
                     default:
                         break;
@@ -404,9 +405,8 @@ namespace Mp3Mp4U.Views
 
         private void Current_OnRewarded(object sender, MTEventArgs e)
         {
-            // The check happens before the increment, so the count can reach MaxRewardedCount + 1;
-            // with a max of 3 it stops at 4.
-            if (Data.RewardedShowCount <= Data.MaxRewardedCount)
+            // The count stops at MaxRewardedCount.
+            if (Data.RewardedShowCount < Data.MaxRewardedCount)
             {
                 Data.RewardedShowCount += 1;
             }

@@ -100,6 +100,16 @@ namespace Mp3Mp4U.Views
         }
 
         /// <summary>
+        /// The navigation bar's back arrow does not reach OnBackButtonPressed, so the ad events are
+        /// also unhooked whenever the page goes; OnAppearing hooks them again.
+        /// </summary>
+        protected override void OnDisappearing()
+        {
+            DisableEvents();
+            base.OnDisappearing();
+        }
+
+        /// <summary>
         /// Runs each time the page is shown again, including on return from pages pushed from here.
         /// </summary>
         protected override void OnAppearing()
@@ -329,6 +339,7 @@ namespace Mp3Mp4U.Views
                         };
 
                         Data.Downloadings.Add(item);
+                        download = item;
                     }
                     else
                     {
@@ -508,6 +519,7 @@ namespace Mp3Mp4U.Views
                         };
 
                         Data.Downloadings.Add(item);
+                        download = item;
                     }
                     else
                     {
@@ -696,9 +708,8 @@ namespace Mp3Mp4U.Views
 
         void Current_OnRewarded(object sender, MTEventArgs e)
         {
-            // The count grows only while it is at most MaxRewardedCount, so it stops one past that
-            // value: with a maximum of 3 it ends at 4.
-            if (Data.RewardedShowCount <= Data.MaxRewardedCount)
+            // The count grows only while it is below MaxRewardedCount, so it stops at that value.
+            if (Data.RewardedShowCount < Data.MaxRewardedCount)
             {
                 Data.RewardedShowCount++;
             }

@@ -74,10 +74,17 @@ namespace Mp3Mp4U.Views
 
         protected override bool OnBackButtonPressed()
         {
-            // Handlers are removed only on the back button. Resetting the flag lets a later
-            // OnAppearing subscribe again.
+            // Resetting the flag lets a later OnAppearing subscribe again.
             DisableEvents();
             return base.OnBackButtonPressed();
+        }
+
+        protected override void OnDisappearing()
+        {
+            // The navigation bar's back arrow does not reach OnBackButtonPressed, so the handlers
+            // are removed whenever the page goes; OnAppearing adds them again.
+            DisableEvents();
+            base.OnDisappearing();
         }
 
         protected override void OnAppearing()
@@ -146,9 +153,8 @@ namespace Mp3Mp4U.Views
 
         void Current_OnRewarded(object sender, MTEventArgs e)
         {
-            // The count rises only while it is at or below MaxRewardedCount, so it stops one above
-            // the limit: with a limit of 3 it ends at 4.
-            if (Helper.Data.RewardedShowCount <= Helper.Data.MaxRewardedCount)
+            // The count rises only while it is below MaxRewardedCount, so it stops at the limit.
+            if (Helper.Data.RewardedShowCount < Helper.Data.MaxRewardedCount)
                 Helper.Data.RewardedShowCount++;
         }
 
