@@ -165,6 +165,10 @@ namespace Android.Content.Res
         public Java.IO.FileDescriptor FileDescriptor { get; internal set; }
         public long StartOffset { get; internal set; }
         public long Length { get; internal set; }
+
+        public void Close()
+        {
+        }
     }
 
     public class AssetManager
@@ -328,6 +332,11 @@ namespace Android.Media
         public void Stop()
         {
             Console.WriteLine("audio: stopped " + source);
+        }
+
+        public void Release()
+        {
+            Console.WriteLine("audio: released " + source);
         }
     }
 }

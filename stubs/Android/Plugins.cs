@@ -31,7 +31,6 @@ namespace Plugin.DownloadManager.Abstractions
 
     public interface IDownloadManager
     {
-        IEnumerable<IDownloadFile> Queue { get; }
         Func<IDownloadFile, string> PathNameForDownloadedFile { get; set; }
         IDownloadFile CreateDownloadFile(string url);
         void Start(IDownloadFile file, bool mobileNetworkAllowed = true);
@@ -71,18 +70,6 @@ namespace Plugin.DownloadManager
         class DownloadManagerImplementation : IDownloadManager
         {
             static readonly HttpClient http = new HttpClient();
-            readonly List<IDownloadFile> queue = new List<IDownloadFile>();
-
-            public IEnumerable<IDownloadFile> Queue
-            {
-                get
-                {
-                    lock (queue)
-                    {
-                        return queue.ToList();
-                    }
-                }
-            }
 
             public Func<IDownloadFile, string> PathNameForDownloadedFile { get; set; }
 
@@ -96,10 +83,6 @@ namespace Plugin.DownloadManager
                 var download = (DownloadFile)file;
                 var path = PathNameForDownloadedFile(file);
                 download.Status = DownloadFileStatus.PENDING;
-                lock (queue)
-                {
-                    queue.Add(file);
-                }
                 Task.Run(async () =>
                 {
                     // The system's download service reports on its next poll, after Start returns.
@@ -115,22 +98,13 @@ namespace Plugin.DownloadManager
                                 await response.Content.CopyToAsync(output);
                             }
                         }
-                        Finish(download, DownloadFileStatus.COMPLETED);
+                        download.Status = DownloadFileStatus.COMPLETED;
                     }
                     catch (Exception)
                     {
-                        Finish(download, DownloadFileStatus.FAILED);
+                        download.Status = DownloadFileStatus.FAILED;
                     }
                 });
-            }
-
-            void Finish(DownloadFile download, DownloadFileStatus status)
-            {
-                lock (queue)
-                {
-                    queue.Remove(download);
-                }
-                download.Status = status;
             }
         }
     }

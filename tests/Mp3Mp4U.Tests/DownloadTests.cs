@@ -46,6 +46,7 @@ namespace Mp3Mp4U.Tests
                 Assert.StartsWith("[8]   button Stop", first.Split('\n').First(l => l.Contains("button Stop")));
                 var second = app.Tap("button Play");
                 Assert.Contains("audio: playing " + site.Url + "media/m5sugar02/preview", app.Output);
+                Assert.Contains("audio: released " + site.Url + "media/m5girls01/preview", app.Output);
                 Assert.StartsWith("[8]   button Play", second.Split('\n').First(l => l.Contains("button Play")));
                 Assert.Single(Regex.Matches(second, "button Stop"));
                 Assert.DoesNotContain("button Stop", app.Tap("button Stop"));
@@ -187,6 +188,34 @@ namespace Mp3Mp4U.Tests
                 Mp3(app, 1, 1);
                 app.WaitFor("Second_Song_128kbps.mp3");
                 Assert.True(File.Exists(Saved(storage, "Second_Song_128kbps.mp3")));
+            }
+        }
+
+        [Fact]
+        public void AFailureFreesTheQueueAndOverlappingDownloadsEachEndOnTheirOwn()
+        {
+            var storage = Device.NewStorage();
+            var closed = "http://127.0.0.1:" + Device.FreePort() + "/a.mp4";
+            OwnSite own = null;
+            own = new OwnSite(path => path.StartsWith("search")
+                ? OwnSite.SearchPage(own.Url + "video/", "a1", "First Song", "a2", "Second Song")
+                : path.StartsWith("video/")
+                    ? "<a class=\"mp3\" data-bitrate=\"128\" href=\"" + own.Url + "slowbody/a.mp3\">MP3</a><a class=\"mp4\" href=\"" + closed + "\">MP4</a>"
+                    : new string('x', 1000), 3);
+            using (own)
+            using (var app = Search(storage, "song", own.Url, own.Url + "video/"))
+            {
+                app.Tap("button MP4");
+                app.WaitFor("notification: Download Failed: First Song");
+                Assert.DoesNotContain("another download is starting", Mp3(app, 1));
+                Thread.Sleep(1000);
+                Mp3(app, 1, 1);
+                app.WaitFor("notification: Download Complete: First Song");
+                var page = app.Tap("menu dl.png");
+                Assert.Single(Regex.Matches(page, "(?m)^  Complete"));
+                Assert.Contains("  Downloading", page);
+                app.WaitFor("notification: Download Complete: Second Song");
+                Assert.Equal(1000, new FileInfo(Saved(storage, "Second Song_128kbps.mp3")).Length);
             }
         }
     }

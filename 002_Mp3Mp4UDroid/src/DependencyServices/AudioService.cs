@@ -18,9 +18,9 @@ namespace Mp3Mp4U.Droid.DependencyServices
 
         public void PlayAudioFile(string fileName)
         {
-            // This local player shadows the field, so StopAudioStream cannot stop audio started
-            // here.
-            MediaPlayer player = new MediaPlayer();
+            // The field holds this player too, so StopAudioStream can stop audio started here.
+            player?.Release();
+            player = new MediaPlayer();
             AssetFileDescriptor fd = Android.App.Application.Context.Assets.OpenFd(fileName);
 
             // Start waits for Prepared; with the synchronous Prepare below, the handler runs once
@@ -30,6 +30,8 @@ namespace Mp3Mp4U.Droid.DependencyServices
                 player.Start();
             };
             player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+            // The player keeps its own copy of the descriptor, so the asset's can be closed now.
+            fd.Close();
             player.Prepare();
         }
 
@@ -38,7 +40,8 @@ namespace Mp3Mp4U.Droid.DependencyServices
             var result=new MediaPlayerResult();
             try
             {
-                // Each call replaces the field, so only the most recent stream can be stopped.
+                // Each call replaces the field, so the previous player is released first.
+                player?.Release();
                 player = new MediaPlayer();
                 player.SetAudioStreamType(Stream.Music);
                 player.SetDataSource(fileName);

@@ -65,10 +65,6 @@ namespace Mp3Mp4U.Droid.DependencyServices
             {
                 return destination;
             };
-            // Status handlers are attached after Start, so a change raised before the loop below
-            // can be missed.
-            manager.Start(file,true);
-
             Action<IDownloadFile, string> itemStatusChanged = async (downloadFile, methodName) =>
             {
                 // Only changes to the Status property matter; progress and other property changes
@@ -132,6 +128,8 @@ namespace Mp3Mp4U.Droid.DependencyServices
                             downloading.Status = AppRes.Failed;
                         }
 
+                        // A download that fails before RUNNING reopens the gate too.
+                        Data.IsTimeAllowedForDownload = true;
                         message = $"{videoTitle} download failed.";
                         options = new NotificationOptions
                         {
@@ -169,13 +167,10 @@ namespace Mp3Mp4U.Droid.DependencyServices
                 }
             };
 
-            // Subscribes every queued item, not just the new one, so items from earlier calls
-            // collect another handler and can report twice.
-            foreach (var item in manager.Queue)
-            {
-                item.PropertyChanged += (sender, e) => itemStatusChanged((IDownloadFile)sender, e.PropertyName);
-            }
-            
+            // Only this call's file gets this call's handler, and it is attached before Start so
+            // that no status change is missed.
+            file.PropertyChanged += (sender, e) => itemStatusChanged((IDownloadFile)sender, e.PropertyName);
+            manager.Start(file,true);
         }
 
         public void OpenFile(string File, string application)
