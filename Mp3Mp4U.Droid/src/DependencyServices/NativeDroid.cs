@@ -173,13 +173,13 @@ namespace Mp3Mp4U.Droid.DependencyServices
             manager.Start(file,true);
         }
 
-        public void OpenFile(string File, string application)
+        public void OpenFile(string filePath, string mimeType)
         {
             Android.Net.Uri uri = null;
             try
             {
                 var intent = new Intent(Intent.ActionView);
-                Java.IO.File file = new Java.IO.File(File);
+                Java.IO.File file = new Java.IO.File(filePath);
                 // A content URI from the app's file provider is tried first; GetUriSimple runs
                 // only when that returns null.
                 uri=GetURI_FileProvider(file);
@@ -189,12 +189,12 @@ namespace Mp3Mp4U.Droid.DependencyServices
                 else
                     uri = GetUriSimple(file);
 
-                intent.SetDataAndType(uri, application);
+                intent.SetDataAndType(uri, mimeType);
                 // SetFlags replaces the flags set earlier, so the read grant is set again here.
                 intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.NewDocument | ActivityFlags.GrantReadUriPermission);
                 // A chooser lets the user pick the app for the given MIME type.
-                Intent aa = Intent.CreateChooser(intent, "Open File");
-                Xamarin.Forms.Forms.Context.StartActivity(aa);
+                Intent chooser = Intent.CreateChooser(intent, "Open File");
+                Xamarin.Forms.Forms.Context.StartActivity(chooser);
             }
             catch (Java.Lang.Exception)
             { 

@@ -24,7 +24,7 @@ namespace Mp3Mp4U.DependencyServices
         void OpenDownloadManager();
         string GetDefaultUserAgent();
         void DownloadFile(string url, string destination, string localFilename, string videoTitle, string mimeType);
-        void OpenFile(string File, string application);
+        void OpenFile(string filePath, string mimeType);
     }
 
     public interface IFileOpen
