@@ -207,7 +207,7 @@ namespace Mp3Mp4U.Droid.DependencyServices
             Android.Net.Uri uri = null;
             // The condition is always true because uri is still null here, so the provider lookup
             // runs on every API level.
-            if ((int)Build.VERSION.SdkInt >= 21 || uri == null)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop || uri == null)
             {
                 try
                 {
@@ -221,7 +221,7 @@ namespace Mp3Mp4U.Droid.DependencyServices
         private Android.Net.Uri GetUriSimple(File file)
         {
             Android.Net.Uri uri = null;
-            if ((int)Build.VERSION.SdkInt < 21)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
             {
                 try
                 {
