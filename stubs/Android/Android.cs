@@ -81,8 +81,6 @@ namespace Android.Content
 
     public class Context
     {
-        public const string DownloadService = "download";
-
         static XDocument manifest;
 
         /// <summary>
@@ -97,11 +95,6 @@ namespace Android.Content
         public ContentResolver ContentResolver { get; } = new ContentResolver();
 
         public Res.AssetManager Assets { get; } = new Res.AssetManager();
-
-        public object GetSystemService(string name)
-        {
-            return name == DownloadService ? new DownloadManager() : null;
-        }
 
         public void StartActivity(Intent intent)
         {

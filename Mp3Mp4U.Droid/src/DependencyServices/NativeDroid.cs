@@ -86,8 +86,6 @@ namespace Mp3Mp4U.Droid.DependencyServices
                     }
                     case DownloadFileStatus.COMPLETED:
                     {
-                        var downloadManager =
-                            (DM) Application.Context.GetSystemService(Context.DownloadService);
                         var downloading = Data.Downloadings.FirstOrDefault(x => x.FileName == localFilename);
                         // Completion is only shown for an entry still marked Downloading whose
                         // file exists on disk, so a repeated COMPLETED event is not handled twice.
