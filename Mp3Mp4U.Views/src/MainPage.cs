@@ -42,12 +42,12 @@ namespace Mp3Mp4U.Views
 
             // btnLike is a Label, which has no Clicked event, so a tap recognizer makes it act as
             // a button.
-            var tgrSupporrt = new TapGestureRecognizer();
-            tgrSupporrt.Tapped += (s, e) =>
+            var tgrSupport = new TapGestureRecognizer();
+            tgrSupport.Tapped += (s, e) =>
             {
                 OnSupportMeClicked();
             };
-            btnLike.GestureRecognizers.Add(tgrSupporrt);
+            btnLike.GestureRecognizers.Add(tgrSupport);
         }
         /// <summary>
         /// Scrapes the search page and opens ResultPage. While IsLoadingVisible is true, the back

@@ -26,7 +26,7 @@ namespace Mp3Mp4U.Views
         /// Holds the last Play button switched to "Stop", so starting another preview can reset it
         /// to "Play".
         /// </summary>
-        private Button oldImgButton;
+        private Button oldPlayButton;
         private IFileSystem fs = DependencyService.Get<IFileSystem>();
         /// <summary>
         /// One popup instance is kept for the page's lifetime so the back-button handler can remove
@@ -139,18 +139,18 @@ namespace Mp3Mp4U.Views
                 if (((Button)sender).Text == "Stop")
                 {
                     DependencyService.Get<IAudio>().StopAudioStream();
-                    oldImgButton.Text = "Play";
+                    oldPlayButton.Text = "Play";
                     ((Button)sender).BackgroundColor = Color.FromHex("#f39c12");
                     return;
                 }
 
-                if (oldImgButton != null)
+                if (oldPlayButton != null)
                 {
-                    oldImgButton.Text = "Play";
-                    oldImgButton.BackgroundColor = Color.FromHex("#f39c12");
+                    oldPlayButton.Text = "Play";
+                    oldPlayButton.BackgroundColor = Color.FromHex("#f39c12");
                 }
                
-                oldImgButton = (Button)sender;
+                oldPlayButton = (Button)sender;
 
                 ((Button)sender).Text = "Stop";
                 ((Button)sender).BackgroundColor = Color.FromHex("#e74c3c");
