@@ -19,7 +19,7 @@ namespace Mp3Mp4U.Droid.DependencyServices
 
                 // The authority string has to match the file provider declared for the app, or
                 // GetUriForFile throws and the method returns false.
-                var uri = FileProvider.GetUriForFile(Forms.Context.ApplicationContext, $"com.dorvotro.mp3mp4u.fileprovider",file);
+                var uri = FileProvider.GetUriForFile(Forms.Context.ApplicationContext, "com.dorvotro.mp3mp4u.fileprovider",file);
                 Intent intent = new Intent(Intent.ActionView);
                 // The MIME type is always video/mp4, whatever the file holds.
                 intent.SetDataAndType(uri, "video/mp4");
